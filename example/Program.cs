@@ -1,6 +1,7 @@
 // The host's part, which the game and BepInEx do for real: loads the game stand-in's MainScene,
 // adds PriroTiaMod as BepInEx would, and runs frames in real time. Typed key names (F8, F9,
-// Escape) become key presses for one frame; "state" prints the stand-in game's values.
+// Escape) become key presses for one frame; "state" prints the stand-in game's values. What the
+// overlay draws (corner, colour, text) is printed whenever it changes.
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using PriroTia;
@@ -17,6 +18,7 @@ var typed = new ConcurrentQueue<string>();
 new Thread(() => { string l; while ((l = Console.ReadLine()) != null) typed.Enqueue(l.Trim()); }) { IsBackground = true }.Start();
 var clock = Stopwatch.StartNew();
 double last = 0;
+string shown = null;
 while (true)
 {
     while (typed.TryDequeue(out string line))
@@ -29,7 +31,17 @@ while (true)
     double now = clock.Elapsed.TotalSeconds;
     Engine.RunFrame((float)(now - last));
     last = now;
+    string overlay = string.Concat(GUI.drawn.Select(d => "\n  " + Describe(d)));
+    if (overlay != shown) Console.WriteLine("Overlay:" + (overlay.Length > 0 ? overlay : " (nothing)"));
+    shown = overlay;
     Thread.Sleep(16);
+}
+
+static string Describe(GUI.Drawn label)
+{
+    string corner = (label.rect.y < Screen.height / 2 ? "top " : "bottom ") + (label.rect.x < Screen.width / 2 ? "left" : "right");
+    var names = new Dictionary<string, string> { [Color.green.ToString()] = "green", [Color.red.ToString()] = "red", [Color.yellow.ToString()] = "yellow" };
+    return $"[{corner}, {names.GetValueOrDefault(label.color.ToString(), "white")}] {label.text}";
 }
 
 static void PrintState()

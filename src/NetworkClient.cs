@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
@@ -20,6 +21,10 @@ namespace PriroTia
         public const string HOST = "127.0.0.1";
         public const int PORT = 51337;
 
+        /// <summary>The app's process; unless AlwaysAttemptConnection is on, the mod connects only while it runs.</summary>
+        public const string APP_PROCESS_NAME = "PriroTia";
+        public const string NO_APP = "No PriroTia app on this machine";
+
         /// <summary>How long to wait before connecting again.</summary>
         private const int RETRY_MILLISECONDS = 2000;
 
@@ -35,6 +40,9 @@ namespace PriroTia
         #region Properties
 
         public bool Connected { get; private set; }
+        public bool AppDetected { get; private set; }
+        /// <summary>The last change of the connection, shown as a message when it changes.</summary>
+        public string Status { get; private set; } = "Connecting to PriroTia";
         public string LastError { get; private set; }
         public string Address => $"{HOST}:{PORT}";
 
@@ -101,6 +109,13 @@ namespace PriroTia
         {
             while (!m_disposed)
             {
+                AppDetected = DetectApp();
+                if (!AppDetected && !m_mod.ModConfig.AlwaysAttemptConnection.Value)
+                {
+                    SetStatus(NO_APP);
+                    m_wake.WaitOne(RETRY_MILLISECONDS);
+                    continue;
+                }
                 try
                 {
                     using (var tcp = new TcpClient())
@@ -115,6 +130,7 @@ namespace PriroTia
                             m_writer = new StreamWriter(stream) { AutoFlush = true };
                         }
                         Connected = true;
+                        SetStatus("Connected to PriroTia");
                         m_mod.GameStateManager.RequestStateResend();
                         var reader = new StreamReader(stream);
                         string line;
@@ -136,11 +152,29 @@ namespace PriroTia
                     m_tcp = null;
                     m_writer = null;
                 }
+                if (Connected)
+                    SetStatus("Lost the connection to PriroTia");
                 Connected = false;
                 if (!m_reconnectNow)
                     m_wake.WaitOne(RETRY_MILLISECONDS);
                 m_reconnectNow = false;
             }
+        }
+
+        private void SetStatus(string status)
+        {
+            if (status == Status)
+                return;
+            Status = status;
+            m_mod.Post(() => m_mod.ShowGameUiMessage(status));
+        }
+
+        private static bool DetectApp()
+        {
+            Process[] found = Process.GetProcessesByName(APP_PROCESS_NAME);
+            foreach (Process process in found)
+                process.Dispose();
+            return found.Length > 0;
         }
 
         #endregion

@@ -34,7 +34,11 @@ namespace PriroTia
             new Dictionary<string, (Effect Effect, EffectAttribute Info)>();
         private readonly List<RunningEffect> m_running = new List<RunningEffect>();
         private readonly ConcurrentQueue<Action> m_mainThread = new ConcurrentQueue<Action>();
+        private Overlay m_overlay;
         private float m_nextStateCheck;
+
+        /// <summary>The request whose effect is running now, so its messages can name the viewer.</summary>
+        private EffectRequest m_current;
 
         #endregion
         #region Properties
@@ -45,6 +49,10 @@ namespace PriroTia
         public GameStateManager GameStateManager { get; private set; }
         public NetworkClient Client { get; private set; }
 
+        /// <summary>The timed effects running, with the seconds each has left.</summary>
+        internal IEnumerable<(string Id, float SecondsLeft)> ActiveEffects =>
+            m_running.Select(r => (r.Id, r.End - Time.unscaledTime));
+
         #endregion
         #region Methods - Unity
 
@@ -52,6 +60,7 @@ namespace PriroTia
         {
             ModConfig = new ModConfig(Config);
             GameStateManager = new GameStateManager(this);
+            m_overlay = new Overlay(this);
             Client = new NetworkClient(this);
             foreach (Type type in typeof(PriroTiaMod).Assembly.GetTypes())
             {
@@ -65,6 +74,10 @@ namespace PriroTia
 
         private void Update()
         {
+            if (Pressed(ModConfig.DiagnosticsHotkey.Value))
+                m_overlay.CycleMode();
+            if (Pressed(ModConfig.ReconnectHotkey.Value))
+                Client.Reconnect();
             if (Time.unscaledTime >= m_nextStateCheck)
             {
                 m_nextStateCheck = Time.unscaledTime + STATE_INTERVAL;
@@ -76,6 +89,11 @@ namespace PriroTia
             RunTimedEffects();
         }
 
+        private void OnGUI()
+        {
+            m_overlay.Draw();
+        }
+
         private void OnDestroy()
         {
             Client?.Dispose();
@@ -83,6 +101,12 @@ namespace PriroTia
 
         #endregion
         #region Methods - Effects
+
+        /// <summary>KeyCode.None turns a hotkey off.</summary>
+        private static bool Pressed(KeyCode key)
+        {
+            return key != KeyCode.None && Input.GetKeyDown(key);
+        }
 
         /// <summary>Queues work for the main thread, from any thread.</summary>
         internal void Post(Action action)
@@ -162,6 +186,7 @@ namespace PriroTia
         /// <summary>Runs one step of an effect; an exception becomes a Failure.</summary>
         private EffectResponse Call(Func<EffectRequest, EffectResponse> step, EffectRequest request)
         {
+            m_current = request;
             try
             {
                 return step(request);
@@ -171,14 +196,22 @@ namespace PriroTia
                 Logger.LogError($"ERROR in {request.code}: {e}");
                 return EffectResponse.Failure(request.id, "The effect failed.");
             }
+            finally
+            {
+                m_current = null;
+            }
         }
 
         #endregion
         #region Methods - Messages
 
+        /// <summary>Logs the message and shows it on screen, naming the viewer whose effect shows it.</summary>
         public void ShowGameUiMessage(string message)
         {
+            if (m_current?.viewer != null && ModConfig.ShowViewerNames.Value)
+                message = $"{m_current.viewer}: {message}";
             Logger.LogInfo("[PriroTia] " + message);
+            m_overlay.AddMessage(message);
         }
 
         #endregion

@@ -22,7 +22,7 @@ namespace PriroTia.Tests
         public const float FRAME = 0.05f;
 
         private readonly TcpListener m_listener = new TcpListener(IPAddress.Loopback, NetworkClient.PORT);
-        private readonly GameObject m_manager = new GameObject("BepInEx_Manager");
+        private readonly GameObject m_manager;
         private readonly ConcurrentQueue<JObject> m_received = new ConcurrentQueue<JObject>();
         private TcpClient m_app;
         private StreamWriter m_writer;
@@ -40,15 +40,16 @@ namespace PriroTia.Tests
             File.WriteAllText(Path.Combine(Paths.ConfigPath, PriroTiaMod.GUID + ".cfg"), settings);
             m_listener.Start();
             MainScene.Load();
+            m_manager = new GameObject("BepInEx_Manager");
             Object.DontDestroyOnLoad(m_manager);
             Mod = m_manager.AddComponent<PriroTiaMod>();
             if (accept) Accept();
         }
 
-        public void Accept()
+        public void Accept(double seconds = 5)
         {
             Task<TcpClient> pending = m_listener.AcceptTcpClientAsync();
-            RunUntil(() => pending.IsCompleted);
+            RunUntil(() => pending.IsCompleted, seconds);
             m_app = pending.Result;
             Connections++;
             m_writer = new StreamWriter(m_app.GetStream()) { AutoFlush = true };
@@ -60,12 +61,18 @@ namespace PriroTia.Tests
             }) { IsBackground = true }.Start();
         }
 
+        /// <summary>The app goes away.</summary>
+        public void CloseApp()
+        {
+            m_app.Close();
+        }
+
         public void Frames(float seconds)
         {
             for (float t = 0; t < seconds; t += FRAME) Engine.RunFrame(FRAME);
         }
 
-        public void RunUntil(Func<bool> done, double seconds = 10)
+        public void RunUntil(Func<bool> done, double seconds = 5)
         {
             DateTime deadline = DateTime.UtcNow.AddSeconds(seconds);
             while (!done())
