@@ -30,8 +30,6 @@ namespace PriroTia.Tests
 
         public PriroTiaMod Mod { get; }
         public GameManager Game => GameManager.Instance;
-        public IEnumerable<JObject> Received => m_received;
-        public int Connections { get; private set; }
 
         /// <summary>The settings are lines of the .cfg file; by default the mod connects without seeing the app.</summary>
         public Host(string settings = "[Advanced]\nAlwaysAttemptConnection = true", bool accept = true)
@@ -51,7 +49,6 @@ namespace PriroTia.Tests
             Task<TcpClient> pending = m_listener.AcceptTcpClientAsync();
             RunUntil(() => pending.IsCompleted, seconds);
             m_app = pending.Result;
-            Connections++;
             m_writer = new StreamWriter(m_app.GetStream()) { AutoFlush = true };
             var reader = new StreamReader(m_app.GetStream());
             new Thread(() =>

@@ -9,12 +9,6 @@ namespace PriroTia.Delegates.Effects
     /// </summary>
     public abstract class Effect
     {
-        #region Fields
-
-        /// <summary>The client connection to the app.</summary>
-        protected readonly NetworkClient Client;
-
-        #endregion
         #region Properties
 
         public PriroTiaMod Mod { get; }
@@ -25,10 +19,10 @@ namespace PriroTia.Delegates.Effects
         #endregion
         #region Constructors
 
+        /// <summary>Every effect is handed the client; its answers go back through the plug-in.</summary>
         protected Effect(PriroTiaMod mod, NetworkClient client)
         {
             Mod = mod;
-            Client = client;
         }
 
         #endregion
