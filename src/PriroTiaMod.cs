@@ -133,9 +133,10 @@ namespace PriroTia
                 return;
             }
 
-            // A timed effect runs for the request's duration, else for its attribute's.
+            // A timed effect runs for the request's duration, else (none, or not above 0) for its
+            // attribute's, so that it always ends and reverts.
             float duration = entry.Info.DefaultDuration <= 0.0f ? 0.0f
-                : request.duration.HasValue ? request.duration.Value / 1000.0f : entry.Info.DefaultDuration;
+                : request.duration > 0 ? request.duration.Value / 1000.0f : entry.Info.DefaultDuration;
             RunningEffect clash = duration <= 0.0f ? null
                 : m_running.FirstOrDefault(r => r.Id == entry.Info.ID || entry.Info.Conflicts.Contains(r.Id));
             if (clash != null)

@@ -52,6 +52,14 @@ namespace PriroTia.Tests
         }
 
         [Fact]
+        public void TimedEffectWithAZeroDurationRunsForItsOwnAndReverts()
+        {
+            using var host = new Host();
+            host.Finished(host.Request("stop_the_clock", duration: 0));
+            Assert.False(host.Game.timerPaused);
+        }
+
+        [Fact]
         public void TimedEffectTicksOncePerSecond()
         {
             using var host = new Host();
