@@ -176,7 +176,7 @@ namespace PriroTia
                 case GameState.Menu:
                     return "The player is still in the main menu.";
                 case GameState.BadPlayerState:
-                    return "The fire is out - wait for the next round.";
+                    return "The player can't take effects right now - a cutscene is playing or the fire is out.";
                 case GameState.Paused:
                     return "The game is paused.";
                 case GameState.Loading:

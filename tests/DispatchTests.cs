@@ -25,6 +25,13 @@ namespace PriroTia.Tests
             Assert.Equal("Retry", (string)response["status"]);
             Assert.Equal("The game is paused.", (string)response["message"]);
             Assert.Equal(400f, host.Game.embers);
+
+            // A cutscene is reported as BadPlayerState too, and the fire is still burning.
+            Engine.PressKey(KeyCode.Escape);
+            host.Game.inCutscene = true;
+            host.WaitFor(m => (string)m["state"] == "BadPlayerState");
+            Assert.Equal("The player can't take effects right now - a cutscene is playing or the fire is out.",
+                (string)host.Request("ember_tax")["message"]);
         }
 
         [Fact]
