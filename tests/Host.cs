@@ -54,7 +54,7 @@ namespace PriroTia.Tests
             new Thread(() =>
             {
                 try { string line; while ((line = reader.ReadLine()) != null) m_received.Enqueue(JObject.Parse(line)); }
-                catch (IOException) { }
+                catch (Exception e) when (e is IOException || e is ObjectDisposedException) { }
             }) { IsBackground = true }.Start();
         }
 
